@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace Launcher;
+
+public partial class App : Application
+{
+}
