@@ -1,5 +1,11 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using GHubSdk;
 using Launcher.Services;
+using Launcher.ViewModels;
+using Shared;
+using Stubs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,6 +20,9 @@ public static class TestHome
 {
     public static string Root { get; private set; } = "";
 
+    /// <summary>The web stand-in (Steam Web API, store, plain files from Data/web/files).</summary>
+    public static SteamStandIn Web { get; private set; } = null!;
+
     [ModuleInitializer]
     public static void Init()
     {
@@ -21,6 +30,59 @@ public static class TestHome
         Directory.CreateDirectory(Path.Combine(Root, "data"));
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
         Environment.SetEnvironmentVariable("HOME", Root);
+        Web = SteamStandIn.Start(FreePort(), Path.Combine(AppContext.BaseDirectory, "Data", "web", "steam.json"));
+    }
+
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
+    /// <summary>The real services and MainViewModel, built as the start builds them.</summary>
+    public static MainViewModel CreateMain(string? g13Folder = null)
+    {
+        var ghub = new GHubClient();
+        var g13 = new G13BridgeService(g13Folder ?? NewFolder("g13"));
+        return new MainViewModel(new GameLibraryService(), new GameLaunchService(ghub, g13), ghub, new AppSettingsService(),
+            new SteamApiClient(Web.BaseUrl, Web.BaseUrl), new UpdateService(), g13);
+    }
+
+    /// <summary>Writes games.json and settings.json, then loads a MainViewModel over them.</summary>
+    public static async Task<MainViewModel> LoadMainAsync(IEnumerable<GameEntry> games, AppSettings? settings = null)
+    {
+        await new GameLibraryService().SaveAsync(games);
+        await new AppSettingsService().SaveAsync(settings ?? new AppSettings());
+        MainViewModel vm = CreateMain();
+        await vm.LoadAsync();
+        return vm;
+    }
+
+    /// <summary>games.json once it satisfies the condition (saves run in the background).</summary>
+    public static async Task<List<GameEntry>> WaitForLibraryAsync(Func<List<GameEntry>, bool> condition)
+    {
+        List<GameEntry> games = [];
+        for (int i = 0; i < 100; i++)
+        {
+            try
+            {
+                games = await new GameLibraryService().LoadAsync();
+                if (condition(games)) return games;
+            }
+            catch (Exception ex) when (ex is IOException or System.Text.Json.JsonException) { }
+            await Task.Delay(50);
+        }
+        Assert.Fail("games.json never reached the expected state");
+        return games;
+    }
+
+    public static async Task WaitUntilAsync(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
+        Assert.True(condition());
     }
 
     /// <summary>A fresh folder under the test home.</summary>
