@@ -33,6 +33,13 @@ public static class TestHome
         Web = SteamStandIn.Start(FreePort(), Path.Combine(AppContext.BaseDirectory, "Data", "web", "steam.json"));
     }
 
+    /// <summary>The G HUB agent stand-in over a settings.db made afresh from Data/ghub-seed.json.</summary>
+    public static GHubAgentStandIn StartAgent()
+    {
+        if (File.Exists(GHubPaths.SettingsDbPath)) File.Delete(GHubPaths.SettingsDbPath);
+        return GHubAgentStandIn.Start(Path.Combine(AppContext.BaseDirectory, "Data", "ghub-seed.json"));
+    }
+
     public static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -52,11 +59,11 @@ public static class TestHome
     }
 
     /// <summary>Writes games.json and settings.json, then loads a MainViewModel over them.</summary>
-    public static async Task<MainViewModel> LoadMainAsync(IEnumerable<GameEntry> games, AppSettings? settings = null)
+    public static async Task<MainViewModel> LoadMainAsync(IEnumerable<GameEntry> games, AppSettings? settings = null, string? g13Folder = null)
     {
         await new GameLibraryService().SaveAsync(games);
         await new AppSettingsService().SaveAsync(settings ?? new AppSettings());
-        MainViewModel vm = CreateMain();
+        MainViewModel vm = CreateMain(g13Folder);
         await vm.LoadAsync();
         return vm;
     }

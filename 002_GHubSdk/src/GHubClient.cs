@@ -100,10 +100,26 @@ public sealed class GHubClient : IGHubClient
         }
     }
 
-    public Task<IReadOnlyList<GHubDeviceInfo>> GetDevicesAsync()
+    public async Task<IReadOnlyList<GHubDeviceInfo>> GetDevicesAsync()
     {
         EnsureInitialized();
-        throw new NotImplementedException("GetDevicesAsync attend les résultats de la Phase 2 (aucune clé 'devices' identifiée pour l'instant — voir Documentation/phase2-findings.md).");
+        await using var rpc = new GHubRpcClient();
+        await rpc.ConnectAsync(RpcTimeout);
+
+        var response = await rpc.SendAsync("/devices/list", "GET", null, RpcTimeout);
+        if (!response.IsSuccess)
+        {
+            throw new InvalidOperationException($"G HUB a refusé la requête: {response.ResultWhat}");
+        }
+
+        return (response.Payload?["deviceInfos"] as JsonArray ?? [])
+            .OfType<JsonObject>()
+            .Select(d => new GHubDeviceInfo
+            {
+                Id = d["id"]?.GetValue<string>() ?? "",
+                Name = d["displayName"]?.GetValue<string>() ?? "",
+            })
+            .ToList();
     }
 
     public Task<IReadOnlyList<GHubApplicationInfo>> GetApplicationsAsync()
