@@ -98,6 +98,9 @@ public sealed class Strings : ObservableObject
     public string NavMapGenie => "MapGenie";
     public string NavWand => "Wand";
     public string NavGameMappers => "GameMappers";
+    public string PlatformWindows => "Windows";
+    public string PlatformMac => "macOS";
+    public string PlatformLinux => "Linux";
     public string NavScanMaps => T("🔍  Scanner ma bibliothèque", "🔍  Scan my library");
     public string NavServers => T("06  SERVEURS", "06  SERVERS");
     public string NavAbout => T("ℹ  À propos", "ℹ  About");

@@ -157,6 +157,33 @@ public sealed partial class AddEditGameViewModel : ObservableObject
         G13ProfileId = string.IsNullOrWhiteSpace(SelectedG13Profile.Id) ? null : SelectedG13Profile.Id
     };
 
+    /// <summary>
+    /// Copies the edited fields onto an existing entry; what the editor does not show (playtime,
+    /// friends, server, last played...) stays as it was.
+    /// </summary>
+    public void ApplyTo(GameEntry game)
+    {
+        GameEntry edited = ToGameEntry();
+        game.Name = edited.Name;
+        game.ExePath = edited.ExePath;
+        game.IconPath = edited.IconPath;
+        game.BannerPath = edited.BannerPath;
+        game.TrainerPath = edited.TrainerPath;
+        game.AutoLaunchTrainer = edited.AutoLaunchTrainer;
+        game.MapLinks = edited.MapLinks;
+        game.Arguments = edited.Arguments;
+        game.Notes = edited.Notes;
+        game.Description = edited.Description;
+        game.Categories = edited.Categories;
+        game.IsFavorite = edited.IsFavorite;
+        game.IsMultiplayer = edited.IsMultiplayer;
+        game.IsCoop = edited.IsCoop;
+        game.SupportsController = edited.SupportsController;
+        game.GHubProfileGuid = edited.GHubProfileGuid;
+        game.G13Enabled = edited.G13Enabled;
+        game.G13ProfileId = edited.G13ProfileId;
+    }
+
     private ProfileOption AddMissingG13Option(string id)
     {
         // The id doubles as the display name because no profile name is known for it.

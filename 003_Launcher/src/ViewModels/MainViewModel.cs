@@ -522,6 +522,7 @@ public sealed partial class MainViewModel : ObservableObject
         // Only the first 15 cards are shown at once so the first render is fast; the rest are
         // added by PopulateRemainingGamesAsync.
         FilteredGames = new ObservableCollection<GameCardViewModel>(sortedList.Take(15));
+        OnPropertyChanged(nameof(GameCount));
         if (sortedList.Count > 15)
             _ = PopulateRemainingGamesAsync(sortedList, 15, generation);
     }
