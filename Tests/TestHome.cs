@@ -31,6 +31,8 @@ public static class TestHome
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
         Environment.SetEnvironmentVariable("HOME", Root);
         Web = SteamStandIn.Start(FreePort(), Path.Combine(AppContext.BaseDirectory, "Data", "web", "steam.json"));
+        // Every update check of the run reads the manifest that the web stand-in serves.
+        Environment.SetEnvironmentVariable("LAUNCHER_UPDATE_MANIFEST_URL", Web.BaseUrl + "/versions.json");
     }
 
     /// <summary>The G HUB agent stand-in over a settings.db made afresh from Data/ghub-seed.json.</summary>

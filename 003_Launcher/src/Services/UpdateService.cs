@@ -13,6 +13,9 @@ public sealed class UpdateService
     // The manifest's fixed address: every copy already installed reads this address, so updating the file it serves is all it takes.
     const string ManifestUrl = "https://updates.example/versions.json";
 
+    // For a run against a local copy of the manifest (a test server on this machine), this variable replaces the address.
+    static string ManifestAddress => Environment.GetEnvironmentVariable("LAUNCHER_UPDATE_MANIFEST_URL") ?? ManifestUrl;
+
     public readonly record struct ReleaseNote(string Version, List<string> Changes);
     public record UpdateInfo(string LatestVersion, List<ReleaseNote> NewReleaseNotes, string? DownloadUrl);
 
@@ -44,7 +47,7 @@ public sealed class UpdateService
             using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
             http.DefaultRequestHeaders.UserAgent.ParseAdd("DomysGameLauncher");
             // Cache-busting so we always get fresh content, not an edge-cached copy.
-            var url = ManifestUrl + (ManifestUrl.Contains('?') ? "&" : "?") + "t=" + DateTime.UtcNow.Ticks;
+            var url = ManifestAddress + (ManifestAddress.Contains('?') ? "&" : "?") + "t=" + DateTime.UtcNow.Ticks;
             var manifest = await http.GetFromJsonAsync<ManifestJson>(url);
             if (manifest == null) return null;
             var notes = (manifest.Releases ?? [])

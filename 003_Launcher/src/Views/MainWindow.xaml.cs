@@ -110,4 +110,21 @@ public partial class MainWindow : Window
     private void OnStoreClick(object sender, RoutedEventArgs e) => Open("steam://store/" + Item<GameCardViewModel>(sender).SteamAppId);
 
     private void OnMapClick(object sender, RoutedEventArgs e) => Open(Item<GameMapLink>(sender).Url);
+
+    private void OnCopySectionClick(object sender, RoutedEventArgs e) =>
+        new CopyProfileSectionWindow(new CopyProfileSectionViewModel(_ghub)) { Owner = this }.ShowDialog();
+
+    private void OnSteamImportClick(object sender, RoutedEventArgs e)
+    {
+        var import = new SteamImportViewModel(_steamApi, _vm.Settings.SteamApiKey, _vm.Settings.SteamId64, _vm.AllGameModels);
+        import.ImportRequested += (_, games) => _vm.AddGames(games);
+        new SteamImportWindow(import) { Owner = this }.ShowDialog();
+    }
+
+    private void OnSteamEnrichClick(object sender, RoutedEventArgs e)
+    {
+        var enrich = new SteamEnrichViewModel(_steamApi, _vm.AllGameModels, _vm.DistinctCategories);
+        enrich.Applied += (_, _) => _vm.RefreshAllCardsAndPersist();
+        new SteamEnrichWindow(enrich) { Owner = this }.ShowDialog();
+    }
 }
