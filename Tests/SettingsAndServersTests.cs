@@ -65,6 +65,16 @@ public class SettingsAndServersTests
     }
 
     [Fact]
+    public async Task RapidCardSizeChangesAllSaveAndTheLastOneStays()
+    {
+        MainViewModel main = await TestHome.LoadMainAsync([]);
+        for (int width = 80; width <= 190; width += 5) main.CardWidth = width;
+
+        for (int i = 0; i < 100 && (await new AppSettingsService().LoadAsync()).CardWidth != 190; i++) await Task.Delay(50);
+        Assert.Equal(190, (await new AppSettingsService().LoadAsync()).CardWidth);
+    }
+
+    [Fact]
     public async Task UpdateCheckAtStartShowsANewerRelease()
     {
         MainViewModel main = TestHome.CreateMain();

@@ -20,7 +20,27 @@ public sealed class GameLibraryService : IGameLibraryService
     /// </summary>
     private static string LibraryPath => Path.Combine(DataLocationService.DataRoot, "games.json");
 
+    /// <summary>
+    /// The library is saved in the background after each change: one file access at a time keeps
+    /// two saves, or a save and a load, from colliding on the file.
+    /// </summary>
+    private static readonly SemaphoreSlim FileLock = new(1, 1);
+
     public async Task<List<GameEntry>> LoadAsync()
+    {
+        await FileLock.WaitAsync();
+        try { return await ReadAsync(); }
+        finally { FileLock.Release(); }
+    }
+
+    public async Task SaveAsync(IEnumerable<GameEntry> games)
+    {
+        await FileLock.WaitAsync();
+        try { await WriteAsync(games); }
+        finally { FileLock.Release(); }
+    }
+
+    private static async Task<List<GameEntry>> ReadAsync()
     {
         if (!File.Exists(LibraryPath))
         {
@@ -33,7 +53,7 @@ public sealed class GameLibraryService : IGameLibraryService
         return games ?? [];
     }
 
-    public async Task SaveAsync(IEnumerable<GameEntry> games)
+    private static async Task WriteAsync(IEnumerable<GameEntry> games)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(LibraryPath)!);
         // File.Create truncates any existing games.json before the new content is written.
