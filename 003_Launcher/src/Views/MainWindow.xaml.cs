@@ -127,4 +127,36 @@ public partial class MainWindow : Window
         enrich.Applied += (_, _) => _vm.RefreshAllCardsAndPersist();
         new SteamEnrichWindow(enrich) { Owner = this }.ShowDialog();
     }
+
+    private void OnScanClick(object sender, RoutedEventArgs e)
+    {
+        var scan = new ScanResultsViewModel(_scanService, _blacklist, _vm.KnownGameKeys);
+        scan.ImportRequested += (_, games) => _vm.AddGames(games);
+        new ScanResultsWindow(scan, _blacklist) { Owner = this }.ShowDialog();
+    }
+
+    private void OnMapSiteClick(object sender, RoutedEventArgs e) => Open(MapSiteCatalog.DefaultSites[(string)((FrameworkElement)sender).Tag]);
+
+    private void OnMapScanClick(object sender, RoutedEventArgs e)
+    {
+        var scan = new MapScanViewModel(_maps, _vm.AllGameModels);
+        scan.Applied += (_, _) => _vm.RefreshAllCardsAndPersist();
+        new MapScanWindow(scan) { Owner = this }.ShowDialog();
+    }
+
+    private async void OnAddCollectionClick(object sender, RoutedEventArgs e)
+    {
+        var window = new AddCollectionWindow { Owner = this };
+        if (window.ShowDialog() == true) await _vm.AddCustomCollectionAsync(window.CollectionName, window.Keywords);
+    }
+
+    private async void OnRemoveCollectionClick(object sender, RoutedEventArgs e)
+    {
+        string name = Item<CategoryTileViewModel>(sender).Key;
+        if (MessageBox.Show(string.Format(Strings.Instance.RemoveCollectionConfirmFormat, name), Strings.Instance.ConfirmTitle,
+                MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+        {
+            await _vm.HideCollectionAsync(name);
+        }
+    }
 }
