@@ -7,6 +7,7 @@ using Launcher.Services.GameScanning;
 using Launcher.ViewModels;
 using Launcher.Views;
 using Shared;
+using Shared.StreamDeck;
 
 namespace Launcher;
 
@@ -16,6 +17,8 @@ namespace Launcher;
 /// </summary>
 public partial class App : Application
 {
+    private StreamDeckApiServer? _streamDeck;
+
     protected override async void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
@@ -42,6 +45,16 @@ public partial class App : Application
         MainWindow = new MainWindow(main, ghub, g13, steamApi, maps, blacklist, scanService);
         MainWindow.Show();
         await main.LoadAsync();
+
+        // The Stream Deck plugin's API answers once the library is loaded.
+        _streamDeck = new StreamDeckApiServer(new StreamDeckHost(main, SynchronizationContext.Current!));
+        _streamDeck.Start();
+    }
+
+    protected override void OnExit(ExitEventArgs e)
+    {
+        _streamDeck?.Dispose();
+        base.OnExit(e);
     }
 
     /// <summary>An error on the UI thread is shown instead of closing the program.</summary>

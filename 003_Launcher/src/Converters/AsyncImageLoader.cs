@@ -126,7 +126,7 @@ public static class AsyncImageLoader
     /// Runs on a pool thread; returns a frozen bitmap so it can cross to the UI thread, or null on
     /// any failure.
     /// </summary>
-    private static BitmapSource? DecodeAndFreeze(string path, int decodeWidth, bool phosphor)
+    internal static BitmapSource? DecodeAndFreeze(string path, int decodeWidth, bool phosphor)
     {
         // All decoding/IO/pixel work strictly on the background thread; never touch a UI
         // element from here. Any failure (corrupt/locked file, OOM) => return null.

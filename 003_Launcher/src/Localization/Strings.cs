@@ -504,6 +504,12 @@ public sealed class Strings : ObservableObject
     /// This is an appended suffix. {0} is the trainer path or name that could not be found.
     /// </summary>
     public string TrainerNotFoundFormat => T(" (trainer introuvable: {0})", " (trainer not found: {0})");
+
+    // ── Stream Deck API answers ──────────────────────────────────────
+    public string StreamDeckUnknownGame => T("Jeu introuvable dans la bibliothèque.", "Game not found in the library.");
+    public string StreamDeckNoSteamStore => T("Ce jeu n'a pas d'ID Steam.", "This game has no Steam id.");
+    public string StreamDeckNoTrainer => T("Aucun trainer pour ce jeu.", "No trainer for this game.");
+
     public string YesLabel => T("Oui", "Yes");
     public string NoLabel => T("Non", "No");
 

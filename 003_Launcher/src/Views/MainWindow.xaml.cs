@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Windows;
 using GHubSdk;
 using Launcher.Localization;
@@ -38,9 +37,7 @@ public partial class MainWindow : Window
 
     private static T Item<T>(object sender) => (T)((FrameworkElement)sender).DataContext;
 
-    /// <summary>Opens an address, or starts a file from its own folder.</summary>
-    private static void Open(string target) =>
-        Process.Start(new ProcessStartInfo(target) { UseShellExecute = true, WorkingDirectory = File.Exists(target) ? Path.GetDirectoryName(target)! : "" });
+    private static void Open(string target) => StreamDeckHost.Open(target);
 
     private void OnNavClick(object sender, RoutedEventArgs e) => _vm.SelectSection((NavSection)((FrameworkElement)sender).Tag);
 
