@@ -30,6 +30,7 @@ public static class TestHome
         Directory.CreateDirectory(Path.Combine(Root, "data"));
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
         Environment.SetEnvironmentVariable("HOME", Root);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, recursive: true);
         Web = SteamStandIn.Start(FreePort(), Path.Combine(AppContext.BaseDirectory, "Data", "web", "steam.json"));
         // Every update check of the run reads the manifest that the web stand-in serves.
         Environment.SetEnvironmentVariable("LAUNCHER_UPDATE_MANIFEST_URL", Web.BaseUrl + "/versions.json");
