@@ -8,7 +8,7 @@ namespace Launcher.Services.GameScanning;
 /// steamapps/libraryfolders.vdf, and each appmanifest_*.acf in it. A Steam game is launched
 /// through the Steam executable with <c>-applaunch &lt;appid&gt;</c>.
 /// </summary>
-public sealed partial class SteamGameScanner : IGameScanner
+public sealed class SteamGameScanner : IGameScanner
 {
     public string SourceName => "Steam";
 
@@ -49,8 +49,8 @@ public sealed partial class SteamGameScanner : IGameScanner
             foreach (string manifest in Directory.EnumerateFiles(steamApps, "appmanifest_*.acf"))
             {
                 string text = File.ReadAllText(manifest);
-                string? appId = VdfValue(text, "appid");
-                string? name = VdfValue(text, "name");
+                string? appId = VdfValues(text, "appid").FirstOrDefault();
+                string? name = VdfValues(text, "name").FirstOrDefault();
                 if (appId is null || name is null) continue;
                 games.Add(new DiscoveredGame(name, steamExe, SourceName,
                     IconPath: GameIconResolver.ResolveIcon(null, steamPath, appId),
@@ -68,20 +68,13 @@ public sealed partial class SteamGameScanner : IGameScanner
         string vdf = Path.Combine(steamPath, "steamapps", "libraryfolders.vdf");
         if (File.Exists(vdf))
         {
-            folders.AddRange(PathPattern().Matches(File.ReadAllText(vdf)).Select(m => Unescape(m.Groups[1].Value)));
+            folders.AddRange(VdfValues(File.ReadAllText(vdf), "path"));
         }
         return folders.Distinct(StringComparer.OrdinalIgnoreCase);
     }
 
-    private static string? VdfValue(string text, string key)
-    {
-        Match match = Regex.Match(text, $"\"{key}\"\\s+\"((?:[^\"\\\\]|\\\\.)*)\"", RegexOptions.IgnoreCase);
-        return match.Success ? Unescape(match.Groups[1].Value) : null;
-    }
-
-    /// <summary>VDF escapes backslashes and quotes with a backslash.</summary>
-    private static string Unescape(string value) => Regex.Replace(value, @"\\(.)", "$1");
-
-    [GeneratedRegex("\"path\"\\s+\"((?:[^\"\\\\]|\\\\.)*)\"", RegexOptions.IgnoreCase)]
-    private static partial Regex PathPattern();
+    /// <summary>Every value written as <c>"key" "value"</c>, in order; VDF escapes backslashes and quotes with a backslash.</summary>
+    private static IEnumerable<string> VdfValues(string text, string key) =>
+        Regex.Matches(text, $"\"{key}\"\\s+\"((?:[^\"\\\\]|\\\\.)*)\"", RegexOptions.IgnoreCase)
+            .Select(m => Regex.Replace(m.Groups[1].Value, @"\\(.)", "$1"));
 }
