@@ -50,9 +50,19 @@ public class CollectionTests
             Assert.Equal("Toutes", main.SelectedCategory);
             Assert.Equal(2, main.FilteredGames.Count);
             Assert.Equal(["Half-Life"], (await new AppSettingsService().LoadAsync()).HiddenCollections);
+
+            // Added again, it is shown after a new start too.
+            await main.AddCustomCollectionAsync("half-life", ["half-life"]);
+            AppSettings saved = await new AppSettingsService().LoadAsync();
+            FranchiseCatalog.LoadCustom(saved.CustomCollections);
+            FranchiseCatalog.LoadHidden(saved.HiddenCollections);
+            MainViewModel restarted = TestHome.CreateMain();
+            await restarted.LoadAsync();
+            Assert.Contains(restarted.CollectionTiles, t => t.Key == "half-life" && t.Count == 1);
         }
         finally
         {
+            FranchiseCatalog.LoadCustom([]);
             FranchiseCatalog.LoadHidden([]);
         }
     }

@@ -100,10 +100,11 @@ public class LibraryTests
         vm.AllCards.Single(c => c.Name == "Resident Evil 4").IsFavorite = true;
         await TestHome.WaitForLibraryAsync(g => g.Single(e => e.Name == "Resident Evil 4").IsFavorite);
 
-        await hl2.PlayCommand.ExecuteAsync(null);
+        // Recent holds the games launched from here, Steam playtime or not, newest first; Portal (Steam playtime only) is left out.
+        await vm.AllCards.Single(c => c.Name == "New Game").PlayCommand.ExecuteAsync(null);
         await TestHome.WaitForFileAsync(Path.Combine(folder, "hl2-ran"));
-        await TestHome.WaitForLibraryAsync(g => g.Single(e => e.Name == "Half-Life 2: Episode One").LastPlayedUtc > DateTime.UtcNow.AddMinutes(-1));
+        await TestHome.WaitForLibraryAsync(g => g.Single(e => e.Name == "New Game").LastPlayedUtc > DateTime.UtcNow.AddMinutes(-1));
         vm.SelectSection(NavSection.Recent);
-        Assert.Equal("Half-Life 2: Episode One", Names(vm)[0]);
+        Assert.Equal(["New Game", "Half-Life 2: Episode One"], Names(vm));
     }
 }

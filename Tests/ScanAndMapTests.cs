@@ -26,6 +26,18 @@ public class ScanAndMapTests
 
         var scan = new ScanResultsViewModel(scanService, blacklist, []);
         await scan.ScanAsync();
+        // Half-Life 2's folder is reached through the ~/.steam/steam link and named again by libraryfolders.vdf.
+        Assert.Equal(["Half-Life 2", "Portal 2"], scan.Results.Select(r => r.Name));
+
+        // Half-Life 2 imported from the Steam account (no exe) is not offered again now it is installed.
+        MainViewModel main = await TestHome.LoadMainAsync([]);
+        var import = new SteamImportViewModel(new SteamApiClient(TestHome.Web.BaseUrl, TestHome.Web.BaseUrl), "TESTKEY", "76561190000000001", []);
+        import.ImportRequested += (_, games) => main.AddGames(games);
+        await import.ScanAsync();
+        await import.ImportCommand.ExecuteAsync(null);
+        await TestHome.WaitForLibraryAsync(g => g.Count == 3);
+        scan = new ScanResultsViewModel(scanService, blacklist, main.KnownGameKeys);
+        await scan.ScanAsync();
         ScanResultItemViewModel portal = Assert.Single(scan.Results);
         Assert.Equal("Portal 2", portal.Name);
         Assert.Equal("Steam", portal.Source);
@@ -40,7 +52,7 @@ public class ScanAndMapTests
         Assert.Equal(["Steam"], entry.Categories);
         Assert.EndsWith("library_hero.jpg", entry.BannerPath);
 
-        var known = new ScanResultsViewModel(scanService, blacklist, [GameIdentity.Key(portal.ExePath, "-APPLAUNCH 620")]);
+        var known = new ScanResultsViewModel(scanService, blacklist, [.. main.KnownGameKeys, GameIdentity.Key(portal.ExePath, "-APPLAUNCH 620")]);
         await known.ScanAsync();
         Assert.Empty(known.Results);
 

@@ -118,18 +118,23 @@ public static class TestHome
     }
 
     /// <summary>
-    /// Lays out a Steam install under HOME (~/.steam/steam) once: a second library listed in
-    /// libraryfolders.vdf holding Portal 2 (620), with its cover and hero in librarycache.
+    /// Lays out a Steam install under HOME once, as on Linux: ~/.local/share/Steam holding Half-Life 2
+    /// (220), ~/.steam/steam a link to it, and libraryfolders.vdf naming that folder and a second
+    /// library holding Portal 2 (620), with its cover and hero in librarycache.
     /// </summary>
     public static string Steam()
     {
         string steam = Path.Combine(Root, ".steam", "steam");
         if (Directory.Exists(steam)) return steam;
+        string main = Path.Combine(Root, ".local", "share", "Steam");
         string library = Path.Combine(Root, "SteamLibrary");
-        Directory.CreateDirectory(Path.Combine(steam, "steamapps"));
+        Directory.CreateDirectory(Path.Combine(main, "steamapps"));
         Directory.CreateDirectory(Path.Combine(library, "steamapps"));
+        Directory.CreateDirectory(Path.GetDirectoryName(steam)!);
+        Directory.CreateSymbolicLink(steam, main);
         File.WriteAllText(Path.Combine(steam, "steamapps", "libraryfolders.vdf"),
-            "\"libraryfolders\"\n{\n\t\"0\"\n\t{\n\t\t\"path\"\t\t\"" + steam + "\"\n\t}\n\t\"1\"\n\t{\n\t\t\"path\"\t\t\"" + library + "\"\n\t}\n}\n");
+            "\"libraryfolders\"\n{\n\t\"0\"\n\t{\n\t\t\"path\"\t\t\"" + main + "\"\n\t}\n\t\"1\"\n\t{\n\t\t\"path\"\t\t\"" + library + "\"\n\t}\n}\n");
+        File.WriteAllText(Path.Combine(main, "steamapps", "appmanifest_220.acf"), "\"AppState\"\n{\n\t\"appid\"\t\t\"220\"\n\t\"name\"\t\t\"Half-Life 2\"\n}\n");
         File.WriteAllText(Path.Combine(library, "steamapps", "appmanifest_620.acf"),
             "\"AppState\"\n{\n\t\"appid\"\t\t\"620\"\n\t\"name\"\t\t\"Portal 2\"\n\t\"installdir\"\t\t\"Portal 2\"\n}\n");
         string cache = Directory.CreateDirectory(Path.Combine(steam, "appcache", "librarycache")).FullName;

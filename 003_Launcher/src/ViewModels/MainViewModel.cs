@@ -455,7 +455,7 @@ public sealed partial class MainViewModel : ObservableObject
         if (CurrentSection == NavSection.Favorites)
             filtered = filtered.Where(g => g.IsFavorite);
         else if (CurrentSection == NavSection.Recent)
-            filtered = filtered.Where(g => g.HasPlaytime);
+            filtered = filtered.Where(g => g.LastPlayedUtc != null);
         else if (CurrentSection == NavSection.MostPlayed)
             filtered = filtered.Where(g => g.HasPlaytime);
 

@@ -302,6 +302,7 @@ public sealed partial class SettingsViewModel : ObservableObject
     {
         _currentSettings.CustomCollections.RemoveAll(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
         _currentSettings.CustomCollections.Add(new CustomCollectionEntry { Name = name, Keywords = keywords });
+        _currentSettings.HiddenCollections.RemoveAll(h => h.Equals(name, StringComparison.OrdinalIgnoreCase));
         await _settingsService.SaveAsync(_currentSettings);
     }
 

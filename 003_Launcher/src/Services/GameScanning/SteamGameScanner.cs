@@ -61,7 +61,7 @@ public sealed class SteamGameScanner : IGameScanner
         return games;
     });
 
-    /// <summary>The Steam folder itself, then every "path" of libraryfolders.vdf.</summary>
+    /// <summary>The Steam folder itself, then every "path" of libraryfolders.vdf, each folder once.</summary>
     private static IEnumerable<string> LibraryFolders(string steamPath)
     {
         var folders = new List<string> { steamPath };
@@ -70,7 +70,21 @@ public sealed class SteamGameScanner : IGameScanner
         {
             folders.AddRange(VdfValues(File.ReadAllText(vdf), "path"));
         }
-        return folders.Distinct(StringComparer.OrdinalIgnoreCase);
+        return folders.DistinctBy(SameFolderKey, StringComparer.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// One text for every way of naming a folder: the full path, a link taken to its target,
+    /// separators made alike (the registry writes "c:/program files (x86)/steam", the vdf "C:\Program Files (x86)\Steam").
+    /// </summary>
+    private static string SameFolderKey(string path)
+    {
+        string full = Path.GetFullPath(path);
+        if (Directory.Exists(full) && new DirectoryInfo(full).ResolveLinkTarget(returnFinalTarget: true) is { } target)
+        {
+            full = target.FullName;
+        }
+        return full.Replace('\\', '/').TrimEnd('/');
     }
 
     /// <summary>Every value written as <c>"key" "value"</c>, in order; VDF escapes backslashes and quotes with a backslash.</summary>
