@@ -136,6 +136,13 @@ public class LaunchAndLibraryTests
         var fix = Assert.Single(fixes);
         Assert.Equal(Path.Combine(steam, "appcache", "librarycache", "620_library_600x900.jpg"), fix.IconPath);
         Assert.EndsWith(Path.Combine("620", "abc", "library_hero.jpg"), fix.BannerPath);
+
+        // No local art: downloaded from the image server, by app id or by the store search on the name.
+        TestHome.SteamImages(70, "library_600x900.jpg", "library_hero.jpg");
+        TestHome.SteamImages(550, "header.jpg");
+        fixes = await GameImageRefresher.FindMissingImagesAsync([new GameEntry { Name = "Half-Life", Arguments = "-applaunch 70" }, new GameEntry { Name = "Left 4 Dead 2" }]);
+        Assert.Equal(["steam_70_cover.jpg", "steam_70_banner.jpg", "steam_550_cover.jpg", "steam_550_banner.jpg"],
+            fixes.SelectMany(f => new[] { Path.GetFileName(f.IconPath), Path.GetFileName(f.BannerPath) }));
     }
 
     [Fact]

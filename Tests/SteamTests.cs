@@ -23,15 +23,20 @@ public class SteamTests
         List<GameEntry>? imported = null;
         import.ImportRequested += (_, games) => imported = games;
 
+        TestHome.SteamImages(70, "library_600x900.jpg", "library_hero.jpg");
+
         await import.ScanAsync();
         Assert.Equal(["Half-Life", "Portal"], import.Results.Select(r => r.Name));
-        import.Results[1].IsSelected = false;
         await import.ImportCommand.ExecuteAsync(null);
 
-        GameEntry game = Assert.Single(imported!);
+        Assert.Equal(2, imported!.Count);
+        GameEntry game = imported[0];
         Assert.Equal("-applaunch 70", game.Arguments);
         Assert.Equal(["Steam"], game.Categories);
         Assert.Equal(600, game.SteamPlaytimeMinutes);
+        Assert.Equal(Path.Combine(DataLocationService.DataRoot, "icons", "steam_70_cover.jpg"), game.IconPath);
+        Assert.Equal(1000, new FileInfo(game.BannerPath).Length);
+        Assert.Equal(("", ""), (imported[1].IconPath, imported[1].BannerPath));
     }
 
     [Fact]

@@ -34,6 +34,15 @@ public static class TestHome
         Web = SteamStandIn.Start(FreePort(), Path.Combine(AppContext.BaseDirectory, "Data", "web", "steam.json"));
         // Every update check of the run reads the manifest that the web stand-in serves.
         Environment.SetEnvironmentVariable("LAUNCHER_UPDATE_MANIFEST_URL", Web.BaseUrl + "/versions.json");
+        // And every Steam address (Web API, store, image server) is the web stand-in.
+        Environment.SetEnvironmentVariable("LAUNCHER_STEAM_URL", Web.BaseUrl);
+    }
+
+    /// <summary>Images of a Steam app that the web stand-in serves at the image server's paths (JPEG start, 1,000 bytes).</summary>
+    public static void SteamImages(int appId, params string[] files)
+    {
+        string folder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Data", "web", "files", "steam", "apps", appId.ToString())).FullName;
+        foreach (string file in files) File.WriteAllBytes(Path.Combine(folder, file), [0xFF, 0xD8, .. new byte[998]]);
     }
 
     /// <summary>The G HUB agent stand-in over a settings.db made afresh from Data/ghub-seed.json.</summary>

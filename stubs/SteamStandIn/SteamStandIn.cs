@@ -1,8 +1,8 @@
-// STAND-IN: not Steam. A small local replacement for Steam's Web API (api.steampowered.com) and
-// store (store.steampowered.com), for running and testing the launcher's SteamApiClient without
-// Steam. It answers only the routes the launcher calls, computing each answer from a data file of
-// accounts and store apps, and serves plain files (images, sitemaps, an update manifest) from the
-// folder "files" beside that data file.
+// STAND-IN: not Steam. A small local replacement for Steam's Web API (api.steampowered.com), store
+// (store.steampowered.com) and image server (cdn.cloudflare.steamstatic.com), for running and
+// testing the launcher without Steam. It answers only the routes the launcher calls, computing each
+// answer from a data file of accounts and store apps, and serves plain files (images under
+// steam/apps/<id>/, sitemaps, an update manifest) from the folder "files" beside that data file.
 using System.Net;
 using System.Text;
 using System.Text.Json;
@@ -15,7 +15,7 @@ public sealed class SteamStandIn : IDisposable
     public sealed record Account(string Key, string SteamId, string Persona, int State, string? Game, bool Private,
         List<OwnedGame> Owned, List<string> Friends);
     public sealed record OwnedGame(long AppId, string Name, int Minutes);
-    public sealed record StoreApp(long AppId, string Description, List<string> Developers, string Date,
+    public sealed record StoreApp(long AppId, string Name, string Description, List<string> Developers, string Date,
         bool Windows, bool Mac, bool Linux, List<string> Genres);
     public sealed record Data(List<Account> Accounts, List<StoreApp> Apps);
 
@@ -23,7 +23,7 @@ public sealed class SteamStandIn : IDisposable
     private readonly Data _data;
     private readonly string _filesRoot;
 
-    /// <summary>http://127.0.0.1:port, the base for both the Web API and the store.</summary>
+    /// <summary>http://127.0.0.1:port, the base for the Web API, the store and the image server.</summary>
     public string BaseUrl { get; }
 
     private SteamStandIn(int port, string dataFile)
@@ -74,6 +74,16 @@ public sealed class SteamStandIn : IDisposable
             if (path == "/api/appdetails")
             {
                 Reply(ctx, 200, AppDetails(q["appids"] ?? ""));
+                return;
+            }
+            if (path == "/api/storesearch")
+            {
+                string term = q["term"] ?? "";
+                Reply(ctx, 200, new JsonObject
+                {
+                    ["items"] = new JsonArray(_data.Apps.Where(a => a.Name.Contains(term, StringComparison.OrdinalIgnoreCase))
+                        .Select(a => (JsonNode)new JsonObject { ["type"] = "app", ["name"] = a.Name, ["id"] = a.AppId }).ToArray()),
+                });
                 return;
             }
             if (path.StartsWith("/IPlayerService/") || path.StartsWith("/ISteamUser/"))
@@ -153,6 +163,7 @@ public sealed class SteamStandIn : IDisposable
     {
         StoreApp? app = _data.Apps.FirstOrDefault(a => a.AppId.ToString() == appId);
         if (app is null) return new JsonObject { [appId] = new JsonObject { ["success"] = false } };
+        string header = $"steam/apps/{appId}/header.jpg";
         return new JsonObject
         {
             [appId] = new JsonObject
@@ -161,6 +172,8 @@ public sealed class SteamStandIn : IDisposable
                 ["data"] = new JsonObject
                 {
                     ["steam_appid"] = app.AppId,
+                    ["name"] = app.Name,
+                    ["header_image"] = File.Exists(Path.Combine(_filesRoot, header)) ? $"{BaseUrl}/{header}" : null,
                     ["short_description"] = app.Description,
                     ["developers"] = new JsonArray(app.Developers.Select(d => (JsonNode)JsonValue.Create(d)!).ToArray()),
                     ["release_date"] = new JsonObject { ["coming_soon"] = false, ["date"] = app.Date },

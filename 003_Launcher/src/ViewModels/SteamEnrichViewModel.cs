@@ -245,7 +245,7 @@ public sealed partial class SteamEnrichViewModel : ObservableObject
     private async Task<string> DownloadSteamArtworkAsync(
         string iconsDir, string appId, string cdnFileName, string localSuffix)
     {
-        var url = $"https://cdn.cloudflare.steamstatic.com/steam/apps/{appId}/{cdnFileName}";
+        var url = $"{SteamApiClient.ImageAddress}/steam/apps/{appId}/{cdnFileName}";
 
         byte[]? bytes = await _client.DownloadImageBytesAsync(url);
         if (bytes == null) return "";

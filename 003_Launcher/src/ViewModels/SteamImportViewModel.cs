@@ -163,7 +163,7 @@ public sealed partial class SteamImportViewModel : ObservableObject
     /// </summary>
     private async Task<string> DownloadSteamArtworkAsync(string iconsDir, string appId, string cdnFileName, string localSuffix)
     {
-        var cdnUrl = $"https://cdn.cloudflare.steamstatic.com/steam/apps/{appId}/{cdnFileName}";
+        var cdnUrl = $"{SteamApiClient.ImageAddress}/steam/apps/{appId}/{cdnFileName}";
 
         var bytes = await _client.DownloadImageBytesAsync(cdnUrl);
         // A failed download yields an empty path, and the game is still imported without that

@@ -102,7 +102,7 @@ public static partial class GameImageRefresher
         {
             try
             {
-                var bytes = await Http.GetByteArrayAsync($"https://cdn.cloudflare.steamstatic.com/steam/apps/{appId}/{file}");
+                var bytes = await Http.GetByteArrayAsync($"{SteamApiClient.ImageAddress}/steam/apps/{appId}/{file}");
                 // Content that is not a JPEG is skipped without an exception, and the next
                 // candidate name is tried.
                 if (!IsJpeg(bytes)) continue;                       // 403/html page → try the next name
@@ -117,7 +117,7 @@ public static partial class GameImageRefresher
         }
         try
         {
-            var json = await Http.GetStringAsync($"https://store.steampowered.com/api/appdetails?appids={appId}&filters=basic");
+            var json = await Http.GetStringAsync($"{SteamApiClient.StoreAddress}/api/appdetails?appids={appId}&filters=basic");
             using var doc = System.Text.Json.JsonDocument.Parse(json);
             // Each missing level (the app id key, "data", "header_image") throws
             // KeyNotFoundException, which the filter below catches, so the method returns null.
@@ -175,7 +175,7 @@ public static partial class GameImageRefresher
         if (want.Length < 3) return null;
         try
         {
-            var json = await Http.GetStringAsync("https://store.steampowered.com/api/storesearch/?term=" + Uri.EscapeDataString(name) + "&l=english&cc=us");
+            var json = await Http.GetStringAsync(SteamApiClient.StoreAddress + "/api/storesearch/?term=" + Uri.EscapeDataString(name) + "&l=english&cc=us");
             using var doc = System.Text.Json.JsonDocument.Parse(json);
             if (!doc.RootElement.TryGetProperty("items", out var items)) return null;
             foreach (var item in items.EnumerateArray())
