@@ -42,7 +42,7 @@ public class GHubTests
 
         await copy.LoadAsync();
         Assert.Equal(["Desktop"], copy.SourceProfiles.Select(p => p.Name));
-        Assert.Equal(["Lighting — kb", "PersistedActuation_Keyboard — kb"], copy.Sections.Select(s => s.Label));
+        Assert.Equal(["Lighting — kb", "Macros", "PersistedActuation_Keyboard — kb"], copy.Sections.Select(s => s.Label));
         Assert.Equal(["Apex Legends", "Racing"], copy.TargetProfiles.Select(t => t.Name));
         copy.TargetProfiles[1].IsSelected = true;
         await copy.CopyCommand.ExecuteAsync(null);
@@ -52,6 +52,15 @@ public class GHubTests
         GHubProfileCardInfo copied = Assert.Single(cards, c => c.ProfileId == Racing);
         Assert.Equal("Lighting", copied.Attribute);
         Assert.DoesNotContain(cards, c => c.ProfileId == Apex);
+
+        // A section without a device signature copies too.
+        copy.SelectedSection = copy.Sections[1];
+        copy.TargetProfiles[1].IsSelected = false;
+        copy.TargetProfiles[0].IsSelected = true;
+        await copy.CopyCommand.ExecuteAsync(null);
+        Assert.Equal(string.Format(Strings.Instance.CopyHeadsetSuccessFormat, 1), copy.StatusMessage);
+        copied = Assert.Single(await client.GetProfileLinkedCardsAsync(), c => c.ProfileId == Apex);
+        Assert.Equal(("Macros", ""), (copied.Attribute, copied.DeviceSignature));
     }
 
     [Fact]

@@ -16,7 +16,7 @@ public class LibraryTests
         new() { Name = "Half-Life 2", ExePath = installedExe, Categories = ["Action"], IsMultiplayer = true, SteamPlaytimeMinutes = 300,
             ReleaseDateUtc = new DateTime(2004, 11, 16), LastPlayedUtc = new DateTime(2020, 1, 1), Server = new ServerInfo { MaxPlayers = 32 },
             FriendsWhoOwn = [new() { PersonaName = "Alice" }] },
-        new() { Name = "Zork" },
+        new() { Name = "Zork", Categories = ["action"] },
     ];
 
     [Fact]
@@ -34,9 +34,9 @@ public class LibraryTests
         vm.SearchText = "";
 
         Assert.Equal(["Multi-joueurs", "Coop", "Action", "Horreur", "Puzzle"], vm.CategoryTiles.Select(t => t.Key));
-        Assert.Equal(2, vm.CategoryTiles[2].Count);
+        Assert.Equal(3, vm.CategoryTiles[2].Count);
         vm.NavigateToCategory("Action", false);
-        Assert.Equal(["Half-Life 2", "Resident Evil 4"], Names(vm));
+        Assert.Equal(["Half-Life 2", "Resident Evil 4", "Zork"], Names(vm));
         vm.NavigateToCategory("Coop", false);
         Assert.Equal(["Portal"], Names(vm));
         Assert.Contains(vm.CollectionTiles, t => t.Key == "Valve" && t.Count == 2);

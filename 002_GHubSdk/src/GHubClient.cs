@@ -192,10 +192,10 @@ public sealed class GHubClient : IGHubClient
         }
 
         // A card is identified by attribute, device signature and profile together; a missing
-        // field compares as null and only matches a null argument.
+        // device signature reads as "", as GHubConfigReader reads it.
         bool CardMatches(JsonObject card, string profileId) =>
             card["attribute"]?.GetValue<string>() == attribute
-            && card["deviceSignature"]?.GetValue<string>() == deviceSignature
+            && (card["deviceSignature"]?.GetValue<string>() ?? "") == deviceSignature
             && card["profileId"]?.GetValue<string>() == profileId;
     }
 

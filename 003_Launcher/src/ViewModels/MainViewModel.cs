@@ -480,7 +480,7 @@ public sealed partial class MainViewModel : ObservableObject
                     TagMultiplayer => filtered.Where(g => g.IsMultiplayer),
                     TagCoop => filtered.Where(g => g.IsCoop),
                     TagController => filtered.Where(g => g.SupportsController),
-                    _ => filtered.Where(g => g.Categories.Contains(SelectedCategory)),
+                    _ => filtered.Where(g => g.Categories.Contains(SelectedCategory, StringComparer.OrdinalIgnoreCase)),
                 };
         }
 
@@ -570,7 +570,7 @@ public sealed partial class MainViewModel : ObservableObject
                 TagMultiplayer => _allGames.Any(g => g.IsMultiplayer),
                 TagCoop => _allGames.Any(g => g.IsCoop),
                 TagController => _allGames.Any(g => g.SupportsController),
-                _ => _allGames.Any(g => g.Categories.Contains(SelectedCategory)),
+                _ => _allGames.Any(g => g.Categories.Contains(SelectedCategory, StringComparer.OrdinalIgnoreCase)),
             };
         }
 
