@@ -23,6 +23,11 @@ public class SettingsAndServersTests
         var saved = await TestHome.WaitForLibraryAsync(g => g[0].Server != null);
         Assert.Equal(2456, saved[0].Server!.DefaultPort);
         Assert.Equal("896660", saved[0].Server!.ServerAppId);
+        ServerGameViewModel valheim = servers.FilteredServerGames.Single(s => s.Name == "valheim");
+        valheim.PortText = "3000";
+        valheim.RemoveCommand.Execute(null);
+        servers.ScanCatalogCommand.Execute(null);
+        Assert.Equal("2456", servers.FilteredServerGames.Single(s => s.Name == "valheim").PortText);
 
         servers.ShowInstalledTab = true;
         servers.SelectedGameToAdd = servers.AddableGames.Single();

@@ -35,6 +35,11 @@ public sealed class ServerInfo
     public int? DefaultPort { get; set; }
     public string SetupGuideUrl { get; set; } = "";
     public string Notes { get; set; } = "";
+
+    /// <summary>
+    /// Every field is a value or a string, so a member-wise copy is a full one.
+    /// </summary>
+    public ServerInfo Copy() => (ServerInfo)MemberwiseClone();
 }
 
 public sealed class GameEntry

@@ -109,7 +109,7 @@ public sealed partial class ServersViewModel : ObservableObject
             ServerInfo? seed = DedicatedServerCatalog.Find(game.Name);
             if (seed == null)
                 continue;
-            game.Server = seed;
+            game.Server = seed.Copy();
             applied++;
         }
 
