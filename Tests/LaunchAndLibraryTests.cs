@@ -127,7 +127,8 @@ public class LaunchAndLibraryTests
         var portal = new GameEntry { Name = "Portal 2", ExePath = Path.Combine(steam, "steam.exe"), Arguments = "-applaunch 620" };
         var other = new GameEntry { Name = "Other", Arguments = "-applaunch 999999" };
 
-        Assert.Equal(1, GameImageRefresher.RefreshMissingBanners([portal, other]));
+        // An entry saved with "Arguments": null is skipped, not a stop to the whole pass.
+        Assert.Equal(1, GameImageRefresher.RefreshMissingBanners([new GameEntry { Name = "No arguments", Arguments = null! }, portal, other]));
         Assert.EndsWith("library_hero.jpg", portal.BannerPath);
         Assert.Equal("", other.BannerPath);
 

@@ -71,8 +71,9 @@ public sealed class UpdateService
     public async Task<UpdateInfo?> CheckForUpdateAsync()
     {
         if (_cache != null && DateTime.UtcNow - _cache.Value.CheckedAtUtc < TimeSpan.FromHours(6)) return _cache.Value.Info;
-        var fetched = await FetchManifestAsync();
-        _cache = (DateTime.UtcNow, fetched is { } r ? ComputeInfo(r.Notes, r.DownloadUrl) : null);
+        // A failed fetch is not cached, so the next check tries again instead of reporting "no update" for 6 hours.
+        if (await FetchManifestAsync() is not { } r) return null;
+        _cache = (DateTime.UtcNow, ComputeInfo(r.Notes, r.DownloadUrl));
         return _cache.Value.Info;
     }
 

@@ -148,6 +148,8 @@ public sealed partial class GameCardViewModel(GameEntry model, MainViewModel own
         OnPropertyChanged(nameof(HasPlaytime));
         OnPropertyChanged(nameof(PlaytimeDisplay));
         OnPropertyChanged(nameof(StatusDisplay));
+        OnPropertyChanged(nameof(IsInstalled));
+        OnPropertyChanged(nameof(LastPlayedUtc));
         OnPropertyChanged(nameof(Developer));
         OnPropertyChanged(nameof(ReleaseDate));
         OnPropertyChanged(nameof(HasDeveloperOrReleaseDate));

@@ -27,7 +27,7 @@ public static partial class GameImageRefresher
         foreach (var game in games)
         {
             if (!string.IsNullOrWhiteSpace(game.BannerPath)) continue;
-            var match = AppLaunchArgPattern().Match(game.Arguments);
+            var match = AppLaunchArgPattern().Match(game.Arguments ?? "");
             if (!match.Success) continue;
             var banner = GameIconResolver.ResolveBanner(steamPath, match.Groups[1].Value);
             if (banner != null) { game.BannerPath = banner; fixedCount++; }

@@ -29,10 +29,9 @@ public sealed class GameScanService : IGameScanService
             try
             {
                 var found = await scanner.ScanAsync();
-                // A scanner's results are filtered against the known and blacklisted keys only,
-                // not against the other scanners, so two scanners reporting the same game both add
-                // it.
-                var fresh = found.Where(g => !known.Contains(GameIdentity.Key(g.ExePath, g.Arguments)))
+                // Each kept key joins the known set, so a game reported again, by this scanner or
+                // a later one, is added only once.
+                var fresh = found.Where(g => known.Add(GameIdentity.Key(g.ExePath, g.Arguments)))
                                  .Where(g => !blacklisted.Contains(GameIdentity.Key(g.ExePath, g.Arguments)))
                                  .ToList();
                 // The progress text gives the raw count and the count after filtering, so the user
