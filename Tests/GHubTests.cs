@@ -128,5 +128,7 @@ public class GHubTests
         Assert.Contains("Application: Apex Legends -> C:\\Games\\apex.exe", text);
         Assert.Contains("Table data: _id INTEGER, _date_created TEXT, file BLOB (1 rows)", text);
         Assert.Contains($"Changed $.profiles/auto_switching/s_last_used_profile: modifié \"{Desktop}\" -> \"{Apex}\"", text);
+        // The snapshots and the schema read private copies, and none of them is still held open afterwards.
+        Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => File.ResolveLinkTarget(fd, false)?.FullName.Contains("GHubExplorer") == true);
     }
 }

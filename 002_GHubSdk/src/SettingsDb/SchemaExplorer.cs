@@ -18,17 +18,18 @@ public static class SchemaExplorer
         string tempDir = Path.Combine(Path.GetTempPath(), "GHubExplorer", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(tempDir);
         string tempPath = Path.Combine(tempDir, "settings.db");
-        File.Copy(path, tempPath, overwrite: true);
-        // The -wal and -shm files are copied next to the copy so SQLite sees writes still held in
-        // the write-ahead log; without them recent changes would be missing.
-        foreach (string suffix in new[] { "-wal", "-shm" })
-        {
-            if (File.Exists(path + suffix)) File.Copy(path + suffix, tempPath + suffix, overwrite: true);
-        }
-
         try
         {
-            SqliteConnectionStringBuilder builder = new() { DataSource = tempPath, Mode = SqliteOpenMode.ReadOnly };
+            File.Copy(path, tempPath, overwrite: true);
+            // The -wal and -shm files are copied next to the copy so SQLite sees writes still held in
+            // the write-ahead log; without them recent changes would be missing.
+            foreach (string suffix in new[] { "-wal", "-shm" })
+            {
+                if (File.Exists(path + suffix)) File.Copy(path + suffix, tempPath + suffix, overwrite: true);
+            }
+
+            // Without a pool, disposing the connection closes the copy, so the folder can be deleted.
+            SqliteConnectionStringBuilder builder = new() { DataSource = tempPath, Mode = SqliteOpenMode.ReadOnly, Pooling = false };
             using SqliteConnection connection = new(builder.ToString());
             connection.Open();
 

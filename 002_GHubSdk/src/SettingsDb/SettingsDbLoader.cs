@@ -44,19 +44,21 @@ public static class SettingsDbLoader
         string tempDir = Path.Combine(Path.GetTempPath(), "GHubExplorer", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(tempDir);
         string tempPath = Path.Combine(tempDir, "settings.db");
-        File.Copy(path, tempPath, overwrite: true);
-        foreach (string suffix in new[] { "-wal", "-shm" })
-        {
-            string aux = path + suffix;
-            if (File.Exists(aux)) File.Copy(aux, tempPath + suffix, overwrite: true);
-        }
-
         try
         {
+            File.Copy(path, tempPath, overwrite: true);
+            foreach (string suffix in new[] { "-wal", "-shm" })
+            {
+                string aux = path + suffix;
+                if (File.Exists(aux)) File.Copy(aux, tempPath + suffix, overwrite: true);
+            }
+
             SqliteConnectionStringBuilder builder = new()
             {
                 DataSource = tempPath,
                 Mode = SqliteOpenMode.ReadOnly,
+                // Without a pool, disposing the connection closes the copy, so the folder can be deleted.
+                Pooling = false,
             };
             using SqliteConnection connection = new(builder.ToString());
             connection.Open();
