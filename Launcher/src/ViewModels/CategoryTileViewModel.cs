@@ -1,4 +1,3 @@
-// src/Launcher/ViewModels/CategoryTileViewModel.cs
 namespace Launcher.ViewModels
 {
     /// <summary>

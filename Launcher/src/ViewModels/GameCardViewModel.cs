@@ -122,8 +122,7 @@ public sealed partial class GameCardViewModel(GameEntry model, MainViewModel own
     {
         // The value is assigned only when it differs, so an unchanged favourite does not trigger a
         // persist through OnIsFavoriteChanged.
-        var wasFavorite = IsFavorite;
-        if (wasFavorite != Model.IsFavorite)
+        if (IsFavorite != Model.IsFavorite)
         {
             IsFavorite = Model.IsFavorite;
         }

@@ -104,7 +104,6 @@ public sealed partial class SteamEnrichViewModel : ObservableObject
                 : "";
 
             Results.Add(new SteamEnrichItemViewModel(game, appId!, newDesc, details));
-            details = null;
         }
 
         StatusText = Results.Count == 0
