@@ -13,7 +13,7 @@ public static class DedicatedServerCatalog
     /// Index : nom local du jeu (comparaison insensible à la casse).
     /// </summary>
     public static IReadOnlyDictionary<string, ServerInfo> Entries { get; } =
-        new Dictionary<string, ServerInfo>(global::System.StringComparer.OrdinalIgnoreCase)
+        new Dictionary<string, ServerInfo>(StringComparer.OrdinalIgnoreCase)
         {
             ["7 Days to Die"] = new() { ServerAppId = "294420", SupportsWorkshop = false, MaxPlayers = 16, SupportsMods = true, ModSource = "Nexus", DefaultPort = 26900 },
             ["ARK: Survival Evolved"] = new() { ServerAppId = "376030", SupportsWorkshop = true, MaxPlayers = 70, SupportsMods = true, ModSource = "Workshop", DefaultPort = 7777 },

@@ -124,7 +124,7 @@ public sealed class UpdateService
         }
         if (Directory.Exists(tempDir)) Directory.Delete(tempDir, true);
         System.IO.Compression.ZipFile.ExtractToDirectory(tempZip, tempDir);
-        var exePath = System.Environment.ProcessPath ?? Path.Combine(AppContext.BaseDirectory, "ControlL.exe");
+        var exePath = Environment.ProcessPath ?? Path.Combine(AppContext.BaseDirectory, "ControlL.exe");
         var exeName = Path.GetFileName(exePath);
         var appDir = Path.GetDirectoryName(exePath)!;
         var script = $"""

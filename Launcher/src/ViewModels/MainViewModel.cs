@@ -45,7 +45,7 @@ public sealed partial class MainViewModel : ObservableObject
     private string selectedCategory = "Toutes";
 
     [ObservableProperty]
-    private string statusText = Launcher.Localization.Strings.Instance.StatusReady;
+    private string statusText = Strings.Instance.StatusReady;
 
     [ObservableProperty]
     private double cardWidth = 180;
@@ -63,7 +63,7 @@ public sealed partial class MainViewModel : ObservableObject
     private NavSection currentSection;
 
     [ObservableProperty]
-    private string sectionTitle = Launcher.Localization.Strings.Instance.SectionLibrary;
+    private string sectionTitle = Strings.Instance.SectionLibrary;
 
     [ObservableProperty]
     private bool isSettingsVisible;
@@ -103,7 +103,7 @@ public sealed partial class MainViewModel : ObservableObject
     [ObservableProperty]
     private InstallFilter installFilter;
 
-    public MainViewModel(IGameLibraryService library, IGameLaunchService launchService, IGHubClient ghub, IAppSettingsService settingsService, ISteamApiClient steamApi, UpdateService updateService, Shared.IG13Bridge g13Bridge)
+    public MainViewModel(IGameLibraryService library, IGameLaunchService launchService, IGHubClient ghub, IAppSettingsService settingsService, ISteamApiClient steamApi, UpdateService updateService, IG13Bridge g13Bridge)
     {
         _library = library;
         _launchService = launchService;
@@ -256,14 +256,14 @@ public sealed partial class MainViewModel : ObservableObject
 
     private static string GetSectionTitle(NavSection section) => section switch
     {
-        NavSection.Library => Launcher.Localization.Strings.Instance.SectionLibrary,
-        NavSection.Favorites => Launcher.Localization.Strings.Instance.SectionFavorites,
-        NavSection.Recent => Launcher.Localization.Strings.Instance.SectionRecent,
-        NavSection.MostPlayed => Launcher.Localization.Strings.Instance.SectionMostPlayed,
-        NavSection.Settings => Launcher.Localization.Strings.Instance.SectionSettings,
-        NavSection.Servers => Launcher.Localization.Strings.Instance.SectionServers,
-        NavSection.About => Launcher.Localization.Strings.Instance.SectionAbout,
-        _ => Launcher.Localization.Strings.Instance.SectionLibrary,
+        NavSection.Library => Strings.Instance.SectionLibrary,
+        NavSection.Favorites => Strings.Instance.SectionFavorites,
+        NavSection.Recent => Strings.Instance.SectionRecent,
+        NavSection.MostPlayed => Strings.Instance.SectionMostPlayed,
+        NavSection.Settings => Strings.Instance.SectionSettings,
+        NavSection.Servers => Strings.Instance.SectionServers,
+        NavSection.About => Strings.Instance.SectionAbout,
+        _ => Strings.Instance.SectionLibrary,
     };
 
     private void RebuildCategoryTiles()
@@ -274,7 +274,7 @@ public sealed partial class MainViewModel : ObservableObject
             .SelectMany(g => g.Categories)
             .Where(c => !string.IsNullOrWhiteSpace(c))
             .GroupBy(c => c, StringComparer.OrdinalIgnoreCase)
-            .Select(g => new CategoryTileViewModel(g.Key, Launcher.Localization.Strings.Instance.TranslateCategory(g.Key), g.Count()))
+            .Select(g => new CategoryTileViewModel(g.Key, Strings.Instance.TranslateCategory(g.Key), g.Count()))
             .OrderBy(t => t.DisplayName, StringComparer.OrdinalIgnoreCase)
             .ToList();
 
@@ -282,9 +282,9 @@ public sealed partial class MainViewModel : ObservableObject
         var mpCount = _allGames.Count(g => g.IsMultiplayer);
         var coopCount = _allGames.Count(g => g.IsCoop);
         var controllerCount = _allGames.Count(g => g.SupportsController);
-        if (mpCount > 0) tagTiles.Add(new CategoryTileViewModel(TagMultiplayer, Launcher.Localization.Strings.Instance.MultiplayerTooltip, mpCount));
-        if (coopCount > 0) tagTiles.Add(new CategoryTileViewModel(TagCoop, Launcher.Localization.Strings.Instance.CoopTooltip, coopCount));
-        if (controllerCount > 0) tagTiles.Add(new CategoryTileViewModel(TagController, Launcher.Localization.Strings.Instance.ControllerTooltip, controllerCount));
+        if (mpCount > 0) tagTiles.Add(new CategoryTileViewModel(TagMultiplayer, Strings.Instance.MultiplayerTooltip, mpCount));
+        if (coopCount > 0) tagTiles.Add(new CategoryTileViewModel(TagCoop, Strings.Instance.CoopTooltip, coopCount));
+        if (controllerCount > 0) tagTiles.Add(new CategoryTileViewModel(TagController, Strings.Instance.ControllerTooltip, controllerCount));
 
         // The fixed tag tiles come before the sorted category tiles, and a tag tile appears only
         // when at least one game has that tag.

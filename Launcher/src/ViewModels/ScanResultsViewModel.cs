@@ -20,19 +20,19 @@ public sealed partial class ScanResultsViewModel : ObservableObject
     private readonly IScanBlacklistService _blacklistService;
     private readonly IReadOnlyCollection<string> _alreadyKnownGameKeys;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private bool isScanning;
 
     /// <summary>Raised with the checked games when the user clicks Import.</summary>
-    public event System.EventHandler<List<GameEntry>> ImportRequested;
+    public event EventHandler<List<GameEntry>> ImportRequested;
 
     /// <summary>Raised when the view should close (Import or Cancel).</summary>
-    public event System.EventHandler CloseRequested;
+    public event EventHandler CloseRequested;
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private ObservableCollection<ScanResultItemViewModel> results = [];
 
-    [ObservablePropertyAttribute]
+    [ObservableProperty]
     private string statusText = "";
 
     public ScanResultsViewModel(IGameScanService scanService, IScanBlacklistService blacklistService, IReadOnlyCollection<string> alreadyKnownGameKeys)
@@ -69,7 +69,7 @@ public sealed partial class ScanResultsViewModel : ObservableObject
             // games  (a | b)"; with no lines it ends in "  ()".
             StatusText = summary + "  (" + string.Join(" | ", progressLines) + ")";
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             // Any failure becomes status text instead of escaping the async call; Results keeps
             // whatever it held before.
@@ -118,11 +118,11 @@ public sealed partial class ScanResultsViewModel : ObservableObject
         // Import is raised before close, so the owner receives the selection while the dialog is
         // still open.
         ImportRequested?.Invoke(this, selected);
-        CloseRequested?.Invoke(this, System.EventArgs.Empty);
+        CloseRequested?.Invoke(this, EventArgs.Empty);
     }
 
     [RelayCommand]
-    private void Cancel() => CloseRequested?.Invoke(this, System.EventArgs.Empty);
+    private void Cancel() => CloseRequested?.Invoke(this, EventArgs.Empty);
 
     /// <summary>Remove one bogus result from the scan list, and remember it for future scans.</summary>
     [RelayCommand]

@@ -26,14 +26,14 @@ public sealed partial class SettingsViewModel : ObservableObject
 {
     private readonly IAppSettingsService _settingsService;
     private readonly IGHubClient _ghub;
-    private readonly Launcher.Services.IGameLibraryService _library;
+    private readonly IGameLibraryService _library;
     private readonly ISteamApiClient _steamApi;
     private readonly UpdateService _updateService;
     private readonly MainViewModel _owner;
     private bool _loadingSteamFields;
     private UpdateService.UpdateInfo? _pendingUpdate;
 
-    private readonly Shared.IG13Bridge _g13Bridge;
+    private readonly IG13Bridge _g13Bridge;
     private AppSettings _currentSettings = new();
 
     public ObservableCollection<AccentOption> AccentOptions { get; } =
@@ -79,7 +79,7 @@ public sealed partial class SettingsViewModel : ObservableObject
     [ObservableProperty] private bool isCheckingUpdate;
 
     public SettingsViewModel(IAppSettingsService settingsService, IGHubClient ghub, IGameLibraryService library, ISteamApiClient steamApi,
-        UpdateService updateService, Shared.IG13Bridge g13Bridge, MainViewModel owner)
+        UpdateService updateService, IG13Bridge g13Bridge, MainViewModel owner)
     {
         _g13Bridge = g13Bridge;
         _settingsService = settingsService;
@@ -248,8 +248,8 @@ public sealed partial class SettingsViewModel : ObservableObject
                 var ownership = new FriendOwnershipInfo
                 {
                     SteamId = friendId,
-                    PersonaName = profileById.TryGetValue(friendId, out var prof) ? prof.PersonaName : friendId,
-                    AvatarUrl = profileById.TryGetValue(friendId, out var prof2) ? prof2.AvatarSmallUrl : "",
+                    PersonaName = name,
+                    AvatarUrl = profileById.TryGetValue(friendId, out var profile) ? profile.AvatarSmallUrl : "",
                 };
                 foreach (var game in owned)
                 {
@@ -363,16 +363,16 @@ public sealed partial class SettingsViewModel : ObservableObject
 
     // Moves the whole data folder (settings + cached images) to a folder the user picks, then restarts so the app runs from the new location.
     [RelayCommand]
-    private async System.Threading.Tasks.Task MigrateDataLocationAsync()
+    private async Task MigrateDataLocationAsync()
     {
-        var dialog = new Microsoft.Win32.OpenFolderDialog { Title = Strings.Instance.DataLocationPickerTitle };
+        var dialog = new OpenFolderDialog { Title = Strings.Instance.DataLocationPickerTitle };
         if (dialog.ShowDialog() != true) return;
         var newRoot = dialog.FolderName;
 
-        var confirm = System.Windows.MessageBox.Show(
+        var confirm = MessageBox.Show(
             string.Format(Strings.Instance.DataLocationConfirmFormat, DataFolderPath, newRoot),
-            Strings.Instance.ConfirmTitle, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning);
-        if (confirm != System.Windows.MessageBoxResult.Yes) return;
+            Strings.Instance.ConfirmTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+        if (confirm != MessageBoxResult.Yes) return;
 
         IsMigrating = true;
         DataLocationStatus = Strings.Instance.DataLocationMigrating;
@@ -387,12 +387,12 @@ public sealed partial class SettingsViewModel : ObservableObject
 
         DataFolderPath = DataLocationService.DataRoot;
         RefreshStats();
-        System.Windows.MessageBox.Show(Strings.Instance.DataLocationRestartPrompt, Strings.Instance.ConfirmTitle,
-            System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+        MessageBox.Show(Strings.Instance.DataLocationRestartPrompt, Strings.Instance.ConfirmTitle,
+            MessageBoxButton.OK, MessageBoxImage.Information);
 
         // Restart from the same exe this instance launched with.
-        var exe = System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName;
-        if (exe != null) System.Diagnostics.Process.Start(exe);
+        var exe = Process.GetCurrentProcess().MainModule?.FileName;
+        if (exe != null) Process.Start(exe);
         System.Windows.Application.Current.Shutdown();
     }
 
@@ -416,7 +416,7 @@ public sealed partial class SettingsViewModel : ObservableObject
             GhubStatus = string.Format(Strings.Instance.GhubConnectedFormat, profiles.Count) +
                 (activeProfile != null ? string.Format(Strings.Instance.GhubActiveProfileFormat, activeProfile.Name) : "");
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             GhubStatus = string.Format(Strings.Instance.GhubUnreachableFormat, ex.Message);
         }
@@ -436,7 +436,7 @@ public sealed partial class SettingsViewModel : ObservableObject
             await _g13Bridge.SyncProfilesAsync(profiles, applications, library);
             G13Status = string.Format(Strings.Instance.G13SyncedFormat, profiles.Count, _g13Bridge.Folder);
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             G13Status = string.Format(Strings.Instance.G13SyncFailedFormat, ex.Message);
         }
@@ -458,7 +458,7 @@ public sealed partial class SettingsViewModel : ObservableObject
             await JsonSerializer.SerializeAsync(stream, games, new JsonSerializerOptions { WriteIndented = true });
             ImportExportStatus = string.Format(Strings.Instance.ExportSuccessFormat, games.Count, dialog.FileName);
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             ImportExportStatus = string.Format(Strings.Instance.ExportFailedFormat, ex.Message);
         }
@@ -480,7 +480,7 @@ public sealed partial class SettingsViewModel : ObservableObject
             RefreshStats();
             ImportExportStatus = string.Format(Strings.Instance.ImportSuccessFormat, toAdd.Count, imported.Count - toAdd.Count);
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             ImportExportStatus = string.Format(Strings.Instance.ImportFailedFormat, ex.Message);
         }

@@ -35,7 +35,7 @@ public static partial class GameImageRefresher
         return fixedCount;
     }
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"-applaunch\s+(\d+)", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"-applaunch\s+(\d+)", RegexOptions.IgnoreCase)]
     private static partial Regex AppLaunchArgPattern();
 
     // ---------------------------------------------------------------------- pass 2: full art fill
@@ -153,10 +153,10 @@ public static partial class GameImageRefresher
         }
         return null;
     }
-    [System.Text.RegularExpressions.GeneratedRegex(@"steam://(?:rungameid|run)/(\d+)", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"steam://(?:rungameid|run)/(\d+)", RegexOptions.IgnoreCase)]
     private static partial Regex SteamUrlPattern();
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"AppID\s*(\d+)", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"AppID\s*(\d+)", RegexOptions.IgnoreCase)]
     private static partial Regex NotesAppIdPattern();
 
     /// <summary>
